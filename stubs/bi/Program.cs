@@ -209,15 +209,13 @@ namespace bi
         {
             byte[] payload = new byte[HeaderSize + data.Length];
             WriteInt(payload, 1, data.Length);
-            Buffer.BlockCopy(data, 0, payload, HeaderSize, data.Length);
             if (seed != null)
             {
                 payload[0] = 1;
                 Buffer.BlockCopy(Check(seed), 0, payload, 5, 4);
-                byte[] body = data.ToArray();
-                Crypt(body, seed);
-                Buffer.BlockCopy(body, 0, payload, HeaderSize, body.Length);
+                Crypt(data, seed);
             }
+            Buffer.BlockCopy(data, 0, payload, HeaderSize, data.Length);
 
             int channels = Channels[mode];
             int pixels = (payload.Length + channels - 1) / channels;
