@@ -107,9 +107,11 @@ namespace bigui
             {
                 // Quote characters are removed so a password cannot close the surrounding double
                 // quotes and split into extra arguments; a password with quotes is therefore
-                // passed changed.
+                // passed changed. Trailing backslashes are doubled so the last one does not escape
+                // the closing quote.
                 password = password.Replace("\"", "");
                 password = password.Replace("'", "");
+                password += new string('\\', password.Length - password.TrimEnd('\\').Length);
                 _command += "-p " + "\"" + password + "\"" + " ";
             }
             return this;

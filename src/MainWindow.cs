@@ -156,16 +156,25 @@ namespace bigui
 
             // The button stays disabled while the run is awaited, so a second click cannot start
             // an overlapping bi.exe run.
-            await Task.Run(() =>
+            try
             {
-                var program = new BIProgram();
+                await Task.Run(() =>
+                {
+                    var program = new BIProgram();
 
-                program.Mode(mode).Width(width).KeyFile(keyfilename).Password(password).InputFile(infile).Execute();
-            });
-
-
-            btnDisplay.Content = org_content;
-            btnDisplay.IsEnabled = true;
+                    program.Mode(mode).Width(width).KeyFile(keyfilename).Password(password).InputFile(infile).Execute();
+                });
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                // bi.exe が見つからない、または起動できない
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                btnDisplay.Content = org_content;
+                btnDisplay.IsEnabled = true;
+            }
         }
 
 
@@ -207,14 +216,24 @@ namespace bigui
             string outfile = infile + "." + mode.ToString() + ".png";
 
 
-            await Task.Run(() =>
+            try
             {
-                var program = new BIProgram();
-                program.Mode(mode).Width(width).KeyFile(keyfilename).Password(password).InputFile(infile).OutputFile(outfile).Execute();
-            });
-
-            btnEmbed.Content = org_content;
-            btnEmbed.IsEnabled = true;
+                await Task.Run(() =>
+                {
+                    var program = new BIProgram();
+                    program.Mode(mode).Width(width).KeyFile(keyfilename).Password(password).InputFile(infile).OutputFile(outfile).Execute();
+                });
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                // bi.exe が見つからない、または起動できない
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                btnEmbed.Content = org_content;
+                btnEmbed.IsEnabled = true;
+            }
         }
 
 
@@ -240,16 +259,26 @@ namespace bigui
             string org_content = btnExtract.Content.ToString();
             btnExtract.Content = processing_text;
 
-            await Task.Run(() =>
+            try
             {
-                var program = new BIProgram();
-                // ウィンドウ側では上書きの必要性は無い
+                await Task.Run(() =>
+                {
+                    var program = new BIProgram();
+                    // ウィンドウ側では上書きの必要性は無い
 
-                program.Extract().KeyFile(keyfile).Password(password).InputFile(infile).Execute();
-            });
-
-            btnExtract.Content = org_content;
-            btnExtract.IsEnabled = true;
+                    program.Extract().KeyFile(keyfile).Password(password).InputFile(infile).Execute();
+                });
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                // bi.exe が見つからない、または起動できない
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                btnExtract.Content = org_content;
+                btnExtract.IsEnabled = true;
+            }
         }
 
         /// <summary>
