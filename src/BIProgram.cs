@@ -61,11 +61,10 @@ namespace bigui
         /// <returns></returns>
         public BIProgram Mode(ColorMode mode)
         {
-            // A mode with value 0 adds no -m option, leaving the choice to bi.exe's default.
-            if (mode != 0)
+            // L adds no -m option, leaving the choice to bi.exe's default.
+            if (mode != ColorMode.L)
             {
-                string smode = mode.ToString();
-                _command += "-m " + smode + " ";
+                _command += "-m " + mode.ToString() + " ";
             }
             return this;
         }
