@@ -393,7 +393,7 @@ namespace bigui
             return mode;
         }
 
-        private void lblExlain_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void lblExplain_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             txtWidth.Text = "0";
         }
